@@ -101,14 +101,14 @@ namespace LormeDor.Front.PelriRen
                         
                         // The external data is written before the discount. If adding the discount
                         // fails, the order still carries the report data.
-                        operationService.AddOrderExternalData(PelriRenPlugin.ReportDataExternalDataKey,externalDataValue, true, order, operationService.AuthenticateByPin("<PIN>"));
+                        operationService.AddOrderExternalData(PelriRenPlugin.ReportDataExternalDataKey,externalDataValue, true, order, operationService.AuthenticateByPin(Settings.Default.Pin));
 
                         PluginContext.Log.Info($"ExternalData {externalDataValue} was added to order with id {order.Id}");
                         if (discountCard != null)
                         {
                             order = operationService.GetOrderById(order.Id);
                             operationService.AddDiscountByCardNumber(track, order, discountCard,
-                                operationService.AuthenticateByPin("<PIN>"));
+                                operationService.AuthenticateByPin(Settings.Default.Pin));
                             PluginContext.Log.Info(
                                 $"Discont {discountCard.DiscountType.Name} was added to order with id {order.Id}");
 

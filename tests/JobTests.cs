@@ -32,8 +32,9 @@ namespace LormeDor.Front.PelriRen.Tests
             Settings.Default.FtpPass = FtpServer.Password;
             Settings.Default.Warehouse = "9";
             Settings.Default.DownloadCustomersTimer = TimeSpan.Zero;
+            Settings.Default.Pin = "2580";
             server.WriteGuestList(Guests);
-            front = new InMemoryFront(DataFolder, "EvlaRo10", "EvlaRo5");
+            front = new InMemoryFront(DataFolder, "EvlaRo10", "EvlaRo5") { CashierPin = "2580" };
         }
 
         [Fact]

@@ -72,5 +72,17 @@ namespace LormeDor.Front.PelriRen.Properties {
                 this["DownloadCustomersTimer"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("<PIN>")]
+        public string Pin {
+            get {
+                return ((string)(this["Pin"]));
+            }
+            set {
+                this["Pin"] = value;
+            }
+        }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in of the host program: a plain in-memory front of house that lets the plug-in run. It is
-// not the host rebuilt: no discount arithmetic, no revision checks and no sign-in.
+// not the host rebuilt: no discount arithmetic, no revision checks and one cashier's PIN for sign-in.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -40,6 +40,9 @@ namespace Resto.Front.Api
 
         /// <summary>What the cashier types into the next dialog; null cancels it.</summary>
         public string DialogAnswer { get; set; }
+
+        /// <summary>The one PIN that AuthenticateByPin takes.</summary>
+        public string CashierPin { get; set; }
 
         public IEnumerable<string> Buttons => buttons.Select(button => button.Caption);
 
@@ -129,7 +132,8 @@ namespace Resto.Front.Api
 
         public IReadOnlyList<IOrder> GetOrders(bool includeDeleted) => orders;
 
-        public Credentials AuthenticateByPin(string pin) => new Credentials();
+        public Credentials AuthenticateByPin(string pin) =>
+            pin == CashierPin ? new Credentials() : throw new UnauthorizedAccessException("Wrong PIN.");
 
         public void AddOrderExternalData(string key, string value, bool isPublic, IOrder order, Credentials credentials) =>
             ((Order)order).Data[key] = value;
