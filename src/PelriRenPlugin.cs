@@ -92,7 +92,8 @@ namespace LormeDor.Front.PelriRen
                 PluginContext.Log.Info("All subscriptions added");
 
                 // On a first start there is no local cache, so it is fetched before it is read. If
-                // the download throws, the catch below skips the rest of the setup.
+                // the download throws, the catch below skips the rest of the setup and unloads the
+                // plug-in.
                 if (!File.Exists(CustomersDbPath))
                 {
                     Subscription.DownloadCustomers();
@@ -120,6 +121,7 @@ namespace LormeDor.Front.PelriRen
             catch (Exception ex)
             {
                 PluginContext.Log.Error($"Error in plugin constructor! \n {ex}");
+                Dispose();
             }
         }
 
@@ -194,13 +196,17 @@ namespace LormeDor.Front.PelriRen
         }
 
         /// <summary>
-        /// Can be called twice: by CheckData on a failed check and later by the host. Each stored
-        /// subscription is disposed again each time.
+        /// Can be called twice: by the constructor or CheckData on a failure and later by the host.
+        /// Each stored subscription is disposed again each time.
         /// </summary>
         public void Dispose()
         {
             foreach (var subscription in _subscriptions)
                 subscription.Dispose();
+
+            TimerForNoMainTerminal.StopDownloadTimer();
+            AppDomain.CurrentDomain.UnhandledException -= CurrentDomain_UnhandledException;
+            TaskScheduler.UnobservedTaskException -= TaskScheduler_UnobservedTaskException;
         }
     }
 }

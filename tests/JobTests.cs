@@ -1,10 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
-using LormeDor.Front.PelriRen.Helpers;
 using LormeDor.Front.PelriRen.Properties;
 using Resto.Front.Api;
 using Xunit;
@@ -52,7 +50,7 @@ namespace LormeDor.Front.PelriRen.Tests
         }
 
         [Fact]
-        public void StartStopsWhenADiscountTypeOrASettingIsMissing()
+        public void StartStopsWhenADiscountTypeOrASettingIsMissingOrTheListCannotBeFetched()
         {
             front = new InMemoryFront(DataFolder, "EvlaRo10");
             new PelriRenPlugin();
@@ -63,6 +61,12 @@ namespace LormeDor.Front.PelriRen.Tests
             Settings.Default.Warehouse = null;
             new PelriRenPlugin();
             Assert.Equal("PelriRenPlugin не запущен! Заполните конфигурационыый файл!", front.Messages.Last().Text);
+            AssertUnloaded();
+
+            front = new InMemoryFront(DataFolder, "EvlaRo10", "EvlaRo5");
+            File.Delete(PelriRenPlugin.CustomersDbPath);
+            Settings.Default.FtpPass = "wrong";
+            new PelriRenPlugin();
             AssertUnloaded();
         }
 
@@ -79,17 +83,15 @@ namespace LormeDor.Front.PelriRen.Tests
             // With the cache in place the constructor downloads nothing itself.
             File.Copy(server.GuestListPath, PelriRenPlugin.CustomersDbPath, true);
             Settings.Default.DownloadCustomersTimer = TimeSpan.FromSeconds(3);
+            var plugin = new PelriRenPlugin();
             try
             {
-                new PelriRenPlugin();
-
                 Assert.True(SpinWait.SpinUntil(() => Downloads() == 1, 2500), "no download at once");
                 Assert.True(SpinWait.SpinUntil(() => Downloads() == 2, 8000), "no download after the interval");
             }
             finally
             {
-                ((Timer)typeof(TimerForNoMainTerminal).GetField("_timer", BindingFlags.NonPublic | BindingFlags.Static)
-                    .GetValue(null)).Dispose();
+                plugin.Dispose();
             }
         }
 

@@ -33,5 +33,10 @@ namespace LormeDor.Front.PelriRen.Helpers
             // in the static field.
             _timer = new Timer(DownloadCustomers, null, TimeSpan.FromSeconds(0), _interval);
         }
+
+        public static void StopDownloadTimer()
+        {
+            _timer?.Dispose();
+        }
     }
 }
