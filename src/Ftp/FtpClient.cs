@@ -38,16 +38,18 @@ namespace LormeDor.Front.PelriRen.Ftp
                 var encoding = System.Text.Encoding.GetEncoding(1252);
                 request.Credentials = new NetworkCredential(_username, _pass);
                 request.Method = WebRequestMethods.Ftp.DownloadFile;
-                FtpWebResponse response = (FtpWebResponse) request.GetResponse();
-                Stream stream = response.GetResponseStream();
-                StreamReader sr = new StreamReader(stream, encoding);
-                string data = sr.ReadToEnd();
-                PluginContext.Log.Info("Download File Complete, status " + response.StatusDescription);
+                using (FtpWebResponse response = (FtpWebResponse) request.GetResponse())
+                using (Stream stream = response.GetResponseStream())
+                using (StreamReader sr = new StreamReader(stream, encoding))
+                {
+                    string data = sr.ReadToEnd();
+                    PluginContext.Log.Info("Download File Complete, status " + response.StatusDescription);
 
-                response.Close();
-                sr.Close();
-                stream.Close();
-                return data;
+                    response.Close();
+                    sr.Close();
+                    stream.Close();
+                    return data;
+                }
             }
             catch (Exception ex)
             {
@@ -58,8 +60,8 @@ namespace LormeDor.Front.PelriRen.Ftp
         }
 
         /// <summary>
-        /// Sends the content as UTF-8 with a 10 second timeout. Failures are only logged, so the
-        /// caller cannot tell whether the upload succeeded.
+        /// Sends the content as UTF-8 with a 10 second timeout. Failures are logged and rethrown to
+        /// the caller.
         /// </summary>
         public void FileUpload(string filename, string content)
         {
@@ -85,6 +87,7 @@ namespace LormeDor.Front.PelriRen.Ftp
             {
                 PluginContext.Log.Error($"Upload report error " +
                                     $"\n{e}");
+                throw;
             }
             
         }
