@@ -35,19 +35,14 @@ namespace LormeDor.Front.PelriRen.Ftp
             try
             {
                 FtpWebRequest request = (FtpWebRequest) WebRequest.Create(_host + filename);
-                var encoding = System.Text.Encoding.GetEncoding(1252);
                 request.Credentials = new NetworkCredential(_username, _pass);
                 request.Method = WebRequestMethods.Ftp.DownloadFile;
                 using (FtpWebResponse response = (FtpWebResponse) request.GetResponse())
                 using (Stream stream = response.GetResponseStream())
-                using (StreamReader sr = new StreamReader(stream, encoding))
+                using (StreamReader sr = new StreamReader(stream, Encoding.GetEncoding(1252)))
                 {
                     string data = sr.ReadToEnd();
                     PluginContext.Log.Info("Download File Complete, status " + response.StatusDescription);
-
-                    response.Close();
-                    sr.Close();
-                    stream.Close();
                     return data;
                 }
             }
@@ -72,7 +67,7 @@ namespace LormeDor.Front.PelriRen.Ftp
                 request.Method = WebRequestMethods.Ftp.UploadFile;
                 request.Timeout = 10000;
                
-                byte[] bytes = System.Text.Encoding.UTF8.GetBytes(content);
+                byte[] bytes = Encoding.UTF8.GetBytes(content);
                 request.ContentLength = bytes.Length;
 
                 using (Stream requestStream = request.GetRequestStream())
