@@ -101,7 +101,7 @@ namespace LormeDor.Front.PelriRen
 
                 // A zero interval turns periodic download off. Otherwise the timer also fires once
                 // at once, so the file may be rewritten while it is read below.
-                if (Settings.Default.DownloadCustomersTimer.TotalMinutes != 0)
+                if (Settings.Default.DownloadCustomersTimer != TimeSpan.Zero)
                 {
                     TimerForNoMainTerminal.StartDownloadTimer();
                 }

@@ -11,7 +11,7 @@ namespace LormeDor.Front.PelriRen.Helpers
         /// Read once at type load, so a changed setting takes effect only after a restart. The
         /// default is 12 hours.
         /// </summary>
-        private static readonly TimeSpan _interval = TimeSpan.FromSeconds(Settings.Default.DownloadCustomersTimer.TotalSeconds);
+        private static readonly TimeSpan _interval = Settings.Default.DownloadCustomersTimer;
         private static Timer _timer;
 
 
@@ -31,7 +31,7 @@ namespace LormeDor.Front.PelriRen.Helpers
         {
             // A zero due time downloads at once, then repeats at each interval. The timer is kept
             // in the static field.
-            _timer = new Timer(DownloadCustomers, null, TimeSpan.FromSeconds(0), _interval);
+            _timer = new Timer(DownloadCustomers, null, TimeSpan.Zero, _interval);
         }
 
         public static void StopDownloadTimer()
