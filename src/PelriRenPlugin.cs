@@ -74,7 +74,7 @@ namespace LormeDor.Front.PelriRen
                     #region Buttons
 
                     PluginContext.Operations.AddButtonToPluginsMenu("EvlaRo: Загрузить гостей",
-                        (argsOrder) =>
+                        (viewManager) =>
                         {
                             Subscription.DownloadCustomers();
                         }),

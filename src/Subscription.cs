@@ -32,7 +32,7 @@ namespace LormeDor.Front.PelriRen
         /// <returns></returns>
         public static bool OnCardSlided((CardInputDialogResult, IOrder, IOperationService, IViewManager) arg)
         {
-            string cardTrack;
+            string cardId;
 
             try
             {
@@ -48,7 +48,7 @@ namespace LormeDor.Front.PelriRen
 
                 // The raw track is reduced to the short id that is stored in the CSV. The full
                 // track is still used below for the discount card lookup.
-                if (!CardValidator.TryValidate(track, out cardTrack))
+                if (!CardValidator.TryValidate(track, out cardId))
                 {
                     return false;
                 }
@@ -62,7 +62,7 @@ namespace LormeDor.Front.PelriRen
                             Csv.CsvProcessor.Deserialize(
                                 File.ReadAllText(PelriRenPlugin.FileInfo.FullName, System.Text.Encoding.Default));
                     }
-                    var customerFromCache = PelriRenPlugin.CustomersData.FirstOrDefault(c => c.CardId == cardTrack);
+                    var customerFromCache = PelriRenPlugin.CustomersData.FirstOrDefault(c => c.CardId == cardId);
                     // Only one EvlaRo discount is allowed per order. It is detected by the name
                     // prefix, the same prefix that CheckData requires.
                     if (customerFromCache != null && !order.Discounts.Any(d => d.DiscountType.Name.StartsWith("EvlaRo")))
@@ -97,7 +97,7 @@ namespace LormeDor.Front.PelriRen
 
                         // The first part of a report line, "yyyy-MM-dd HH:mm;cardId;".
                         // OnCafeSessionClosing appends the order sum and the warehouse to it.
-                        string externalDataValue = $"{DateTime.Now.ToString("yyyy-MM-dd HH:mm")};{cardTrack};";
+                        string externalDataValue = $"{DateTime.Now.ToString("yyyy-MM-dd HH:mm")};{cardId};";
                         
                         // The external data is written before the discount. If adding the discount
                         // fails, the order still carries the report data.
@@ -129,7 +129,7 @@ namespace LormeDor.Front.PelriRen
                             TimeSpan.FromSeconds(10));
                         }
 
-                        PluginContext.Log.Error($"Could not find user with card track {cardTrack} in .csv");
+                        PluginContext.Log.Error($"Could not find user with card track {cardId} in .csv");
                         return false;
                     }
                 }

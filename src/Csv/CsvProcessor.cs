@@ -9,11 +9,11 @@ namespace LormeDor.Front.PelriRen.Csv
         /// Splits only on "\r\n", so a file with bare "\n" line endings yields no rows. Rows need
         /// exactly 5 fields separated by ';'. Empty input gives an empty list.
         /// </summary>
-        public static List<GuestInfo> Deserialize(string serializedScv)
+        public static List<GuestInfo> Deserialize(string serializedCsv)
         {
             var customersList = new List<GuestInfo>();
 
-            var data = serializedScv.Split(new[] {"\r\n"}, System.StringSplitOptions.None);
+            var data = serializedCsv.Split(new[] {"\r\n"}, System.StringSplitOptions.None);
             foreach (var c in data)
             {
                 var customerData = c.Split(';');

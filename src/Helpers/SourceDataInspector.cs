@@ -17,7 +17,7 @@ namespace LormeDor.Front.PelriRen.Helpers
         /// <returns></returns>
         public bool CompareDiscounts(List<string> iikoDiscounts, List<string> cacheDiscounts)
         {
-            bool flag = true;
+            bool allDiscountsExist = true;
 
             PluginContext.Log.Info("IIKO discounts info");
 
@@ -25,7 +25,7 @@ namespace LormeDor.Front.PelriRen.Helpers
             {
                 if (!iikoDiscounts.Contains(cacheDiscount))
                 {
-                    flag = false;
+                    allDiscountsExist = false;
                     PluginContext.Log.Error(
                         $"!!!!!!!!!!!!!!!Discount {cacheDiscount} does not exist in iiko");
                 }
@@ -35,7 +35,7 @@ namespace LormeDor.Front.PelriRen.Helpers
                 }
             }
 
-            return flag;
+            return allDiscountsExist;
         }
         
         /// <summary>
