@@ -59,7 +59,7 @@ namespace LormeDor.Front.PelriRen
                     if (PelriRenPlugin.CustomersData.Count == 0)
                     {
                         PelriRenPlugin.CustomersData =
-                            Csv.CsvProcessor.Deserialize(
+                            CsvProcessor.Deserialize(
                                 File.ReadAllText(PelriRenPlugin.FileInfo.FullName, System.Text.Encoding.Default));
                     }
                     var customerFromCache = PelriRenPlugin.CustomersData.FirstOrDefault(c => c.CardId == cardId);
@@ -173,7 +173,7 @@ namespace LormeDor.Front.PelriRen
                     return false;
 
                 return OnCardSlided(
-                    (new CardInputDialogResult(null, result?.Result, null, null) , arg.Item1, arg.Item2, arg.Item3));
+                    (new CardInputDialogResult(null, result.Result, null, null) , arg.Item1, arg.Item2, arg.Item3));
             }
             catch (Exception ex)
             {
